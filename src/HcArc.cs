@@ -650,9 +650,9 @@ namespace HcArc
                //parentFolder=分割の場合に保険者番号ディレクトリを作成する
                 bool parentFolder=false;
                 bool passReplyFolder = false;
-                // The raw -e value is passed here, not the resolved system_dir, so it is empty
-                // when -e was left out.
-                FolderHandler fw = new FolderHandler(system_def_path,work_dir,parentFolder,kessai_priority,passReplyFolder);
+                // The resolved system_dir is passed, so the default schema folder is used when -e
+                // was left out.
+                FolderHandler fw = new FolderHandler(system_dir,work_dir,parentFolder,kessai_priority,passReplyFolder);
                 // The prefix is set only when -p was given; otherwise FolderHandler keeps its own
                 // default.
                 if (hokenshaPrefix != null) {
