@@ -1057,9 +1057,10 @@ namespace HcArc
           // At least 11 characters are needed so that characters 1 to 10 can be read as the
           // institution number.
           if (System.IO.Path.GetFileName(pathname).Length >= 10 + 1) {
-            // 健診機関フォルダに入ってなければ、すこれに入れる。
+            // 健診機関フォルダがまだなければ、すこれに入れる。
+            // (-y で決済ファイルのない健診ファイルが削除されていても、同じ健診機関を二度コピーしない)
             hcNo = System.IO.Path.GetFileName(pathname).Substring(1, 10 );
-            if (!System.IO.File.Exists(_workingFolder + "\\" + hcNo + "\\DATA\\" + System.IO.Path.GetFileName(pathname))) {
+            if (!System.IO.Directory.Exists(_workingFolder + "\\" + hcNo + "\\DATA")) {
               if ((ret = KcFolderMng(hcDataPath,ccDataDataPath, hcNo)) 
                     < 0) {return -1;}
               retSum += ret;
