@@ -133,14 +133,14 @@ namespace HcArc
                                 // The regex below allows exactly 8 digits.
                                 if (HOKENJYA_NUMBER.Length != 8)
                                 {
-                                    throw (new Exception("-g 保険者番号の10桁数字でなければなりません。"));
+                                    throw (new Exception("-g 保険者番号の8桁数字でなければなりません。"));
                                 }
                                 else
                                 {
                                    Regex regexObj = new Regex(@"^[0-9]{8}$");
                                     if(!regexObj.IsMatch(HOKENJYA_NUMBER))
                                     {
-                                       throw(new Exception("-g 保険者番号の10桁数字でなければなりません。"));
+                                       throw(new Exception("-g 保険者番号の8桁数字でなければなりません。"));
                                     }
                                 }
                             }
@@ -527,10 +527,7 @@ namespace HcArc
                             if (i + 1 < args.Length) {
                                 if (args[i + 1][0] != '-') {
                                     filename_periodnumber = args[i + 1];
-                                    // The length test allows 1 to 5 characters, which is narrower
-                                    // than the 1 to 6 digits the regex below allows. TryParse
-                                    // cannot fail on 5 digits.
-                                    if(filename_periodnumber.Length>=6 || filename_periodnumber.Length <= 0)
+                                    if(filename_periodnumber.Length>6 || filename_periodnumber.Length <= 0)
                                     {
                                         throw (new Exception("-s ファイル順番号の開始番号は6桁以内の数字でなければなりません。"));
                                     }else{

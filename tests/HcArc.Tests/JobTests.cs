@@ -203,12 +203,18 @@ namespace HcArc.Tests
         { "-u1 {in} -b 1 -c x", "エラー -c　同日内送信回数は０以上９以下の１桁数字でなければなりません。" },
         { "-u1 {in} -b 1 -e {root}/nothing", "エラー -e 指定したディレクトリは存在していません" },
         { "-u1 {in} -b 1 -t 20241301", "アーカイブ処理エラー：コード=-5" },
+        { "-u1 {in} -b 1 -g 1234567890", "エラー -g 保険者番号の8桁数字でなければなりません。" },
+        { "-u1 {in} -b 1 -s 1234567", "エラー -s ファイル順番号の開始番号は6桁以内の数字でなければなりません。" },
       };
       for (int i = 0; i < cases.GetLength(0); i++) {
         string output = w.Dir("out" + i);
         Assert.Equal(cases[i, 1], w.Run(cases[i, 0] + " -o " + output).Last());
         Assert.Empty(Zips(output));
       }
+      // -s は6桁まで受け付ける (未実装なので値は使われない)
+      string accepted = w.Dir("s");
+      Assert.Equal("アーカイブ処理終了4 個のアーカイブが " + accepted + " に作成されました.",
+                   w.Run("-u1 {in} -b 1 -s 123456 -o " + accepted).Last());
     }
   }
 }
