@@ -64,6 +64,7 @@ namespace HcArc.Tests
       Assert.Equal(new[] { "CLAIMS/c12345678902024040101000001.xml", "CLAIMS/c12345678902024040101000002.xml" },
                    entries.Where(e => e.StartsWith("CLAIMS/")));
       Assert.Contains("su08_V08.xml", entries);
+      Assert.Contains("XSD/coreschemas/datatypes.xsd", entries);
       Assert.Equal("4", Value(zip, "ix08_V08.xml", "/index/totalRecordCount/@value"));
       Assert.Equal("2", Value(zip, "su08_V08.xml", "/summary/totalSubjectCount/@value"));
       Assert.Equal("3000", Value(zip, "su08_V08.xml", "/summary/totalCostAmount/@value"));
