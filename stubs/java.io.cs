@@ -38,13 +38,9 @@ namespace java.io
      * 最大 len バイトを b[off] から読み込む。終端では -1
      */
     public int read(sbyte[] b, int off, int len) {
-      byte[] bytes = new byte[len];
-      int n = stream.Read(bytes, 0, len);
-      if (n <= 0) {
-        return -1;
-      }
-      Buffer.BlockCopy(bytes, 0, b, off, n);
-      return n;
+      // sbyte[] は同じ大きさの byte[] としてそのまま読み書きできる
+      int n = stream.Read((byte[])(object)b, off, len);
+      return n > 0 ? n : -1;
     }
 
     public void close() {

@@ -44,9 +44,7 @@ namespace java.util.zip
     }
 
     public void write(sbyte[] b, int off, int len) {
-      byte[] bytes = new byte[len];
-      Buffer.BlockCopy(b, off, bytes, 0, len);
-      entryStream.Write(bytes, 0, len);
+      entryStream.Write((byte[])(object)b, off, len);
     }
 
     public void closeEntry() {
