@@ -471,10 +471,11 @@ namespace HcArc
                                 // Int32.Parse throws FormatException on non-numeric text. Its
                                 // message is reported through the same catch as the validation
                                 // errors.
-                                runmode = Int32.Parse(args[i+1]);//変換
-                                    if(runmode!=1 &&runmode!=2){
+                                int new_runmode = Int32.Parse(args[i+1]);//変換（誤りの報告は元のモードで行う）
+                                    if(new_runmode!=1 &&new_runmode!=2){
                                         throw (new Exception("-m 実行モード指定が１でも２でもありません"));
                                     }
+                                runmode = new_runmode;
                             }
                             else {
                                 throw (new Exception("-m のあとに値がありません"));

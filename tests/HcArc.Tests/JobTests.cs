@@ -8,7 +8,7 @@ using static HcArc.Tests.Workspace;
 namespace HcArc.Tests
 {
   /**
-   * ../shared/JOBS.md の仕事ごとに HcArc.exe を利用者と同じように動かす
+   * README.md の使い方 (オプション) ごとに HcArc.exe を利用者と同じように動かす
    */
   public class JobTests : IDisposable {
     private readonly Workspace w = new Workspace();
@@ -206,6 +206,7 @@ namespace HcArc.Tests
         { "-u1 {in} -b 1 -t 20241301", "アーカイブ処理エラー：コード=-5" },
         { "-u1 {in} -b 1 -g 1234567890", "エラー -g 保険者番号の8桁数字でなければなりません。" },
         { "-u1 {in} -b 1 -s 1234567", "エラー -s ファイル順番号の開始番号は6桁以内の数字でなければなりません。" },
+        { "-u1 {in} -b 1 -m 5", "エラー -m 実行モード指定が１でも２でもありません" },
       };
       for (int i = 0; i < cases.GetLength(0); i++) {
         string output = w.Dir("out" + i);
