@@ -695,8 +695,8 @@ namespace HcArc
                 }
 
             }catch(Exception err){
-                // Every validation throw above lands here. The runmode value used is whatever had
-                // been parsed when the exception occurred.
+                // Every validation throw above lands here. The runmode value used is the last one
+                // -m accepted (1 when none was), since a rejected -m value is never stored.
                 if (runmode == 1) {
                     Console.WriteLine("エラー " + err.Message);
                 }
