@@ -95,6 +95,12 @@ namespace HcArc
      */
     private string _hokenshaPrefix = "Hokensha-";
 
+    /**
+     * この実行で削除済みの一時展開用フォルダ
+     * 同じ保険者フォルダを複数の健診機関で使うので、削除は最初の1回だけ
+     */
+    private System.Collections.Generic.HashSet<string> _clearedUnzipFolders = new System.Collections.Generic.HashSet<string>();
+
     public void SetHokenshaPrefix(string prf) {
       if (prf == null) {
         return;
@@ -492,9 +498,9 @@ namespace HcArc
       // 一時展開用フォルダ
       String unzipFolder = outputFolder + "\\unzips";
 
-      // 一時展開用フォルダの削除
+      // 一時展開用フォルダの削除（この実行で初めて使うときだけ。-z のときは前の健診機関の出力が入っている）
       try {
-        if (System.IO.Directory.Exists(unzipFolder)) {
+        if (_clearedUnzipFolders.Add(unzipFolder) && System.IO.Directory.Exists(unzipFolder)) {
           System.IO.Directory.Delete(unzipFolder,true);
         }
       }catch(Exception) {

@@ -155,6 +155,12 @@ namespace HcArc.Tests
       Assert.Contains("<creationTime value=\"20240501\" />", index);
       Assert.Contains("<serviceEventType code=\"4\" />", index);
       Assert.True(File.Exists(Path.Combine(work, A, X, "DATA", "h" + A + "2024040104_004_" + X + ".xml")));
+      // 全健診機関: 同じ保険者の unzips に両方の健診機関のフォルダが残る
+      string all = w.Dir("all");
+      w.Run("-u1 {in} -b 1 -o " + all + " -z -t 20240501");
+      Assert.Equal(new[] { A + "_" + X + "_202405010_1", B + "_" + X + "_202405010_1" },
+                   Directory.GetDirectories(Path.Combine(all, "Hokensha-" + X, "unzips"))
+                            .Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
     }
 
     // 6. -T: 提出年月日がファイル名の日付も置き換える
