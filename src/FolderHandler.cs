@@ -815,10 +815,13 @@ namespace HcArc
             }
           }
         }
-      } catch (Exception) {
+      } catch (Exception e) {
+        // 付属文書、スキーマ、ZIP のどれかが作れなかったアーカイブは数えない
+        Console.WriteLine("エラー：" + outputFolder + sb.ToString() + "をアーカイブできなかった。" + e.Message);
+        return -6;
       }
       // Returns the number of health XML files archived, or a negative code: -1 no DATA source, -2
-      // temp folder missing, -3 bad ssNo length, -4 bad ddNo.
+      // temp folder missing, -3 bad ssNo length, -4 bad ddNo, -6 index, schema or zip not written.
       return xmlFileCount;
     }
 
