@@ -129,6 +129,7 @@ namespace HcArc
       // recreated, so earlier sorting results are lost.
       _workingFolder= wk;
       _systemFolder = systemFolder;
+      moveFlag = move;
       if (!appendFiles) {
         if (System.IO.Directory.Exists(_workingFolder)) {
           System.IO.Directory.Delete(_workingFolder, true);
