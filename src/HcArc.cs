@@ -674,7 +674,7 @@ namespace HcArc
                         Console.WriteLine("アーカイブ処理終了" + cnt + " 個のアーカイブが " + output_dir + " に作成されました.");
                     }
                     else if (runmode == 2) {
-                        MessageBox.Show("終了", "アーカイブ処理終了" + cnt + " 個のアーカイブが " + output_dir + " に作成されました.");
+                        MessageBox.Show("アーカイブ処理終了" + cnt + " 個のアーカイブが " + output_dir + " に作成されました.", "終了");
                     }
                 }
                 if (cnt < 0) {
@@ -682,7 +682,7 @@ namespace HcArc
                         Console.WriteLine("アーカイブ処理エラー：コード=" + cnt);
                     }
                     else if (runmode == 2) {
-                        MessageBox.Show("終了", "アーカイブ処理エラー：コード=" + cnt);
+                        MessageBox.Show("アーカイブ処理エラー：コード=" + cnt, "終了");
                     }
                 }
                 if (cnt == 0) {
@@ -690,7 +690,7 @@ namespace HcArc
                         Console.WriteLine("アーカイブ処理終了.なんらかの理由でアーカイブファイルが作成されませんでした.");
                     }
                     else if (runmode == 2) {
-                        MessageBox.Show("終了", "アーカイブ処理終了.なんらかの理由でアーカイブファイルが作成されませんでした.");
+                        MessageBox.Show("アーカイブ処理終了.なんらかの理由でアーカイブファイルが作成されませんでした.", "終了");
                     }
                 }
 

@@ -172,14 +172,14 @@ namespace HcArc.Tests
       Assert.Contains("DATA/h12345678902024050111000001.xml", Entries(zip));
     }
 
-    // 7. -m 2: 結果をメッセージボックスで示す (Xvfb の上で。題名に出力フォルダ、Enter で閉じる)
+    // 7. -m 2: 結果をメッセージボックスで示す (Xvfb の上で。題名は「終了」、Enter で閉じる)
     [Fact]
     public void WindowsMode_ShowsResultInMessageBox() {
       string output = w.Dir("out");
       using (Process p = w.Start("-u1 {in} -b 1 -o " + output + " -i " + A + " -g " + X + " -m 2")) {
         ProcessStartInfo xdotool = new ProcessStartInfo("timeout",
-            "60 xdotool search --sync --name " + Path.GetFileName(w.Root)
-            + " getwindowname %1 windowfocus --sync %1 key Return");
+            "60 xdotool search --sync --name ^OK$ search --onlyvisible --name \"[^ -~]\" getwindowname %1"
+            + " search --name ^OK$ windowfocus --sync %1 key Return");
         xdotool.UseShellExecute = false;
         xdotool.RedirectStandardOutput = true;
         xdotool.StandardOutputEncoding = System.Text.Encoding.UTF8;
@@ -190,7 +190,7 @@ namespace HcArc.Tests
         }
         string console = p.StandardOutput.ReadToEnd();
         Assert.True(p.WaitForExit(30000));
-        Assert.Equal("アーカイブ処理終了1 個のアーカイブが " + output + " に作成されました.", title);
+        Assert.Equal("終了", title);
         Assert.DoesNotContain("アーカイブ処理終了", console);
         Assert.Single(Zips(output));
       }
