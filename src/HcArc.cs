@@ -341,9 +341,8 @@ namespace HcArc
                         if (i + 1 < args.Length) {
                             if (args[i + 1][0] != '-') {
                                 RETRYKAISUU = args[i + 1];
-                                // Only the first character is tested, so "5" and "5x" both pass
-                                // and the whole string is stored.
-                                if (RETRYKAISUU[0] < '0' || RETRYKAISUU[0] > '9') {
+                                // Exactly one digit is accepted, so "5x" and "12" are refused.
+                                if (RETRYKAISUU.Length != 1 || RETRYKAISUU[0] < '0' || RETRYKAISUU[0] > '9') {
                                     throw (new Exception("-c　同日内送信回数は０以上９以下の１桁数字でなければなりません。"));
                                 }
                             }
