@@ -372,7 +372,7 @@ namespace HcArc
                     }
                     if(args[i]=="-t"){
                         if (i + 1 < args.Length) {
-                            if (args[i + 1][0] != '-') {
+                            if (args[i + 1].Length == 0 || args[i + 1][0] != '-') {
                                 HOUKOKUBI = args[i + 1];
                                 // An empty value skips the date check. A non-empty value must be
                                 // exactly 8 digits, for example "20240401". The calendar date
@@ -400,7 +400,7 @@ namespace HcArc
                     }
                     if(args[i]=="-T"){
                         if (i + 1 < args.Length) {
-                            if (args[i + 1][0] != '-') {
+                            if (args[i + 1].Length == 0 || args[i + 1][0] != '-') {
                                 HOUKOKUBI = args[i + 1];
                                 if (HOUKOKUBI.Length > 0)
                                 {
