@@ -189,17 +189,15 @@ namespace HcArc
       if (_dNo.Length == 8 && _dNo[0] == '9') {
         if ( _sNo.Length == 0 || _sNo.Length == 8 ) {
           // 全保険者、全個人対象（本人確認用)の処理
-          string[] hokenFolders = Directory.GetDirectories(_workingFolder);
-          foreach (string hokenFolder in hokenFolders) {
-            string fo = hokenFolder;
+          string[] kenshinFolders = Directory.GetDirectories(_workingFolder);
+          foreach (string fo in kenshinFolders) {
             string kenshinNo = System.IO.Path.GetFileName(fo);
             // The "0000000000" folder holds individual-test data and is skipped in all-institution
             // scans.
             if (kenshinNo.Length == 10
                 && kenshinNo != "0000000000") {  // 個人テスト用フォルダはスルー
               string[] hokens = Directory.GetDirectories(fo);
-              foreach (string hoken in hokens) {
-                string foHoken = hoken;
+              foreach (string foHoken in hokens) {
                 string hokenNo = System.IO.Path.GetFileName(foHoken);
                 if (hokenNo.Length == 8) {
                   string dNo = _dNo;
@@ -230,11 +228,8 @@ namespace HcArc
             string kenshinNo = System.IO.Path.GetFileName(fo);
             if (kenshinNo.Length == 10) {
               string[] hokens = Directory.GetDirectories(fo);
-              string foHoken;
-              string hokenNo;
-              foreach (string hoken in hokens) {
-                foHoken = hoken;
-                hokenNo = System.IO.Path.GetFileName(foHoken);
+              foreach (string foHoken in hokens) {
+                string hokenNo = System.IO.Path.GetFileName(foHoken);
                 if (hokenNo.Length == 8) {
                   string sNo = kenshinNo;
                   string dNo = _dNo;
@@ -255,20 +250,17 @@ namespace HcArc
         if (_dNo != "00000000" && _dNo[0] != '9') {
           // 全個人を対象にいたす保険者番号を指定した保険者データ抽出
           if (_sNo.Length == 0 ) {
-            string[] hokenFolders = System.IO.Directory.GetDirectories(_workingFolder);
-            foreach (string hokenFolder in hokenFolders) {
-              string fo = hokenFolder;
+            string[] kenshinFolders = System.IO.Directory.GetDirectories(_workingFolder);
+            foreach (string fo in kenshinFolders) {
               string kenshinNo = System.IO.Path.GetFileName(fo);
               if (kenshinNo.Length == 10 && kenshinNo != "0000000000") { 
                 // 個人テスト用フォルダはスルー
                 string hokenFolderPath = fo + "\\" + _dNo;
                 if (Directory.Exists(hokenFolderPath)) {
-                  // In this call the institution number is passed as ssNo and the insurer number
-                  // as ddNo; the names hokenNo and sNo are reversed.
-                  string hokenNo = kenshinNo;
-                  string sNo = _dNo;
+                  string sNo = kenshinNo;
+                  string dNo = _dNo;
                   int ac = ArchiveEachFolder(hokenFolderPath,
-                     outputFolder + "\\" + _hokenshaPrefix + System.IO.Path.GetFileName(hokenFolderPath), hokenNo, sNo);
+                     outputFolder + "\\" + _hokenshaPrefix + System.IO.Path.GetFileName(hokenFolderPath), sNo, dNo);
                   if (ac > 0) {
                     archivedHokenshaCount++;
                     archivedKojinCount += ac;
@@ -284,11 +276,11 @@ namespace HcArc
               if (kenshinNo.Length == 10 ) {
                 string hokenFolderPath = fo + "\\" + _dNo;
                 if (Directory.Exists(hokenFolderPath)) {
-                  string hokenNo = kenshinNo;
-                  string sNo = _dNo;
+                  string sNo = kenshinNo;
+                  string dNo = _dNo;
                   int ac = ArchiveEachFolder(hokenFolderPath,
                        outputFolder + "\\" + _hokenshaPrefix + System.IO.Path.GetFileName(hokenFolderPath),
-                        hokenNo, sNo);
+                        sNo, dNo);
                   if (ac > 0) {
                     archivedHokenshaCount++;
                     archivedKojinCount += ac;
@@ -325,15 +317,13 @@ namespace HcArc
 
       if (_dNo.Length == 7) {
         if (_sNo.Length == 0) {
-          string[] hokenFolders = Directory.GetDirectories(_workingFolder);
-          foreach (string hokenFolder in hokenFolders) {
-            string fo = hokenFolder;
+          string[] kenshinFolders = Directory.GetDirectories(_workingFolder);
+          foreach (string fo in kenshinFolders) {
             string kenshinNo = System.IO.Path.GetFileName(fo);
             if (kenshinNo.Length == 10 && kenshinNo != "0000000000") { 
               // 個人テスト用フォルダはスルー
               string[] hokens = Directory.GetDirectories(fo);
-              foreach (string hoken in hokens) {
-                string hokenFolderPath = hoken;
+              foreach (string hokenFolderPath in hokens) {
                 string hokenNo = System.IO.Path.GetFileName(hokenFolderPath);
                 if (hokenNo.Length == 8) {
                   string sNo = kenshinNo;
@@ -356,8 +346,7 @@ namespace HcArc
             string kenshinNo = System.IO.Path.GetFileName(fo);
             if (kenshinNo.Length == 10) {
               string[] hokens = Directory.GetDirectories(fo);
-              foreach (string hoken in hokens) {
-                string hokenFolderPath = hoken;
+              foreach (string hokenFolderPath in hokens) {
                 string hokenNo = System.IO.Path.GetFileName(hokenFolderPath);
                 if (hokenNo.Length == 8) {
                   string sNo = kenshinNo;
@@ -413,14 +402,12 @@ namespace HcArc
       if (_dNo.Length == 0) {
         // 全健診機関、全保険者、全個人対象にする.
         if (_sNo.Length == 0) {
-          string[] hokenFolders = Directory.GetDirectories(_workingFolder);
-          foreach (string hokenFolder in hokenFolders) {
-            string fo = hokenFolder;
+          string[] kenshinFolders = Directory.GetDirectories(_workingFolder);
+          foreach (string fo in kenshinFolders) {
             string kenshinNo = System.IO.Path.GetFileName(fo);
             if (kenshinNo.Length == 10 && kenshinNo != "0000000000") { 
               string[] hokens = Directory.GetDirectories(fo);
-              foreach (string hoken in hokens) {
-                string foHoken = hoken;
+              foreach (string foHoken in hokens) {
                 string hokenNo = System.IO.Path.GetFileName(foHoken);
                   if (hokenNo.Length == 8) {
                   string dNo = hokenNo;
@@ -447,8 +434,7 @@ namespace HcArc
             string kenshinNo = System.IO.Path.GetFileName(fo);
             if (kenshinNo.Length == 10) {
               string[] hokens = Directory.GetDirectories(fo);
-              foreach (string hoken in hokens) {
-                string hokenFolderPath = hoken;
+              foreach (string hokenFolderPath in hokens) {
                 string hokenNo = System.IO.Path.GetFileName(hokenFolderPath);
                 if (hokenNo.Length == 8) {
                   string sNo = kenshinNo;
