@@ -195,7 +195,7 @@ namespace HcArc
             // The "0000000000" folder holds individual-test data and is skipped in all-institution
             // scans.
             if (kenshinNo.Length == 10
-                && kenshinNo != "0000000000") {  // 個人テスト用フォルダはスルー
+                && kenshinNo != defFolder) {  // 個人テスト用フォルダはスルー
               string[] hokens = Directory.GetDirectories(fo);
               foreach (string foHoken in hokens) {
                 string hokenNo = System.IO.Path.GetFileName(foHoken);
@@ -253,7 +253,7 @@ namespace HcArc
             string[] kenshinFolders = System.IO.Directory.GetDirectories(_workingFolder);
             foreach (string fo in kenshinFolders) {
               string kenshinNo = System.IO.Path.GetFileName(fo);
-              if (kenshinNo.Length == 10 && kenshinNo != "0000000000") { 
+              if (kenshinNo.Length == 10 && kenshinNo != defFolder) { 
                 // 個人テスト用フォルダはスルー
                 string hokenFolderPath = fo + "\\" + _dNo;
                 if (Directory.Exists(hokenFolderPath)) {
@@ -291,8 +291,8 @@ namespace HcArc
           } else if (_sNo.Length == 8) { 
             if (_sNo != "00000000") {
               // 本人用
-              if (Directory.Exists(_workingFolder + "\\0000000000" )) {
-                string fo = _workingFolder + "\\0000000000";
+              if (Directory.Exists(_workingFolder + "\\" + defFolder)) {
+                string fo = _workingFolder + "\\" + defFolder;
                 if (Directory.Exists(fo + "\\00000000")) {
                   string hokenFolderPath = fo + "\\00000000";
                   string sNo = _sNo;
@@ -320,7 +320,7 @@ namespace HcArc
           string[] kenshinFolders = Directory.GetDirectories(_workingFolder);
           foreach (string fo in kenshinFolders) {
             string kenshinNo = System.IO.Path.GetFileName(fo);
-            if (kenshinNo.Length == 10 && kenshinNo != "0000000000") { 
+            if (kenshinNo.Length == 10 && kenshinNo != defFolder) { 
               // 個人テスト用フォルダはスルー
               string[] hokens = Directory.GetDirectories(fo);
               foreach (string hokenFolderPath in hokens) {
@@ -405,7 +405,7 @@ namespace HcArc
           string[] kenshinFolders = Directory.GetDirectories(_workingFolder);
           foreach (string fo in kenshinFolders) {
             string kenshinNo = System.IO.Path.GetFileName(fo);
-            if (kenshinNo.Length == 10 && kenshinNo != "0000000000") { 
+            if (kenshinNo.Length == 10 && kenshinNo != defFolder) { 
               string[] hokens = Directory.GetDirectories(fo);
               foreach (string foHoken in hokens) {
                 string hokenNo = System.IO.Path.GetFileName(foHoken);
