@@ -169,8 +169,7 @@ namespace HcArc
       // 診療年月日_rDataが指定されていない場合は、
       // 当日をわりふる
       if (_rDate.Length == 0) {
-        System.DateTime d = System.DateTime.Today;
-        _rDate = d.ToString("yyyyMMdd", 
+        _rDate = System.DateTime.Today.ToString("yyyyMMdd", 
                     System.Globalization.DateTimeFormatInfo.InvariantInfo);
       } else {
         // _rDate が指定されている場合には形式チェックを行う。
@@ -462,16 +461,15 @@ namespace HcArc
      */
     private bool DateFormatCheck(string s) {
       System.DateTime d;
-      bool sent = System.DateTime.TryParseExact(s,
+      return System.DateTime.TryParseExact(s,
                     "yyyyMMdd",
                     System.Globalization.DateTimeFormatInfo.InvariantInfo,
                     System.Globalization.DateTimeStyles.None,
                     out d);
-      return sent;
     }
 
     private int ArchiveEachFolder(string folderPath,
-                                 // e.g. Hokenja-99999999
+                                 // e.g. Hokensha-99999999
                                  string outputFolder, 
                                  string ssNo, 
                                  string ddNo) {
@@ -569,8 +567,7 @@ namespace HcArc
           // 受診者のXMLファイルをコピーしていく
           if (_forceDate) {
             // 前文字
-            newFileName = zenFileName.Substring(0, 
-                             (11 ))
+            newFileName = zenFileName.Substring(0, 11)
                        + _rDate
                        + zenFileName.Substring(19);
           } else {
@@ -586,13 +583,12 @@ namespace HcArc
            + _todaysTimes[0]
            + newFileName.Substring(20, 1)
            + seq.ToString("000000");
-         string Suffix = ".xml";
 
           fileName = unzipFolder
             + sb.ToString()
             + "\\DATA\\"
             + fnStr
-            + Suffix;
+            + ".xml";
 
           if (moveFlag) {
             System.IO.File.Move(pathname, fileName );
@@ -630,7 +626,7 @@ namespace HcArc
                     ssNo,
                     ddNo,
                     _jKubun,
-                    (xmlFileCount + claimFileCount));
+                    xmlFileCount + claimFileCount);
 
         // The summary is built only when the source has a CLAIMS folder, and it reads the claims
         // already copied into the output CLAIMS folder.
