@@ -42,7 +42,7 @@ namespace HcArc
             bool kessai_priority = false;                   //決済ファイル優先モード(-y)
    
             string mode_select =      "1";                  //出力モード　常に出力=1　　エラーのないファイルだけ出力=2　　ファイルを出力しない＝3
-            bool hokenjya_number_null = false;              //-T オプションが指定された場合　true
+            bool force_date = false;                        //-T オプションが指定された場合　true
 
             bool arcflag =            true;                 //出力時に自動圧縮する(-z でオフ)
             bool schema_archive =     true;                 //スキーマファイルをアーカイブする(-x でオフ)
@@ -386,7 +386,7 @@ namespace HcArc
                                     }
                                     // -t clears the flag and -T sets it. When both are given, the
                                     // later switch decides both the date and the flag.
-                                    hokenjya_number_null = false;
+                                    force_date = false;
                                 }
                             }
                             else {
@@ -409,7 +409,7 @@ namespace HcArc
                                     {
                                         throw (new Exception("-T　日付はYYYYMMDDの8桁文字列でなければなりません。"));
                                     }
-                                    hokenjya_number_null = true;
+                                    force_date = true;
                                 }
                             }
                             else {
@@ -660,7 +660,7 @@ namespace HcArc
 
                 // Must follow FolderMng and come before CreateArchiveFolder, which uses these
                 // values.
-                fw.SetParameter(TEISHUTSUMOTO_NUMBER,TEISHUTU_NUMBER,JIKKOU_KBN,HOUKOKUBI,hokenjya_number_null,RETRYKAISUU,FILE_KOUKAN_SYUBETSU);
+                fw.SetParameter(TEISHUTSUMOTO_NUMBER,TEISHUTU_NUMBER,JIKKOU_KBN,HOUKOKUBI,force_date,RETRYKAISUU,FILE_KOUKAN_SYUBETSU);
 
                 // The return value carries the outcome: positive is the number of archives,
                 // negative is an error code, and zero means nothing was created.
