@@ -79,7 +79,6 @@ namespace HcArc
                 // code is.
                 string message = new System.ComponentModel.Win32Exception(ret_sel).Message;
                 Console.WriteLine(CurrentSharedPath + "へデフォルトユーザ・パスワードで接続実施：" + message);
-                message = "";
             }
             try
             {
@@ -537,8 +536,8 @@ namespace HcArc
                                             throw(new Exception("-s ファイル順番号の開始番号は6桁以内の数字でなければなりません。"));
                                         }
                                         else{
-                                            int fff;
-                                            if(!Int32.TryParse(filename_periodnumber,out fff)){
+                                            int start_number;
+                                            if(!Int32.TryParse(filename_periodnumber,out start_number)){
                                                 throw(new Exception("-s ファイル順番号の開始番号は6桁以内の数字でなければなりません。"));
                                             }
                                         }
@@ -656,7 +655,7 @@ namespace HcArc
                     fw.SetHokenshaPrefix(hokenshaPrefix);
                 }
                 //そのカレントにあるファイルを分類する。
-                int temp = fw.FolderMng( input_dir ,kessai_dir, KENSHINKIKAN_NUMBER,HOKENJYA_NUMBER);
+                fw.FolderMng( input_dir ,kessai_dir, KENSHINKIKAN_NUMBER,HOKENJYA_NUMBER);
 
                 // Must follow FolderMng and come before CreateArchiveFolder, which uses these
                 // values.
