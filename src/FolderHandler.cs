@@ -812,14 +812,14 @@ namespace HcArc
     /**
      * 健診機関管理
      * hcDataPath 健診データパス
-     * ccDataDataPath 決済データパス　または ""
+     * ccDataPath 決済データパス　または ""
      * targetKenshinNo 保険者データ指定フォルダ名 健診機関番号 または ""
      * targetHokenNo  保険者番号
      */
-    public int FolderMng(string hcDataPath, string ccDataDataPath, string targetKenshinNo, string targetHokenNo) {
+    public int FolderMng(string hcDataPath, string ccDataPath, string targetKenshinNo, string targetHokenNo) {
       int f;
       // 健診機関ごとの保険者データ作業データをフォルダに格納
-      if ((f = KcFolderMng(hcDataPath,ccDataDataPath, targetKenshinNo)) >= 0) {
+      if ((f = KcFolderMng(hcDataPath,ccDataPath, targetKenshinNo)) >= 0) {
 
         // 作業データのフォルダに格納され、健診機関のデータは保険者ごと
         // にフォルダに格納されているので、フォルダ単位で保険者ごとにデータを格納していく。
@@ -828,7 +828,7 @@ namespace HcArc
         string[] hkFolders = Directory.GetDirectories(_workingFolder);
         foreach (string hk  in hkFolders) {
           // 保険者データのフォルダの格納
-          f += InsFolderMng(hcDataPath, ccDataDataPath, hk, targetHokenNo);
+          f += InsFolderMng(hcDataPath, ccDataPath, hk, targetHokenNo);
         }
       }
       return f;
@@ -837,7 +837,7 @@ namespace HcArc
     /**
      * 保険者フォルダ管理処理
      */
-    public int InsFolderMng(string hcDataPath, string ccDataDataPath, string subWorkPath, string hcNo) {
+    public int InsFolderMng(string hcDataPath, string ccDataPath, string subWorkPath, string hcNo) {
 
       // 健診データのディレクトリ存在確認
       if (!System.IO.Directory.Exists(hcDataPath)) {
@@ -846,13 +846,13 @@ namespace HcArc
       }
 
       // 決済データのディレクトリ存在確認
-      if (System.IO.Path.GetFileName(ccDataDataPath).Length > 0 &&
-          !System.IO.Directory.Exists(ccDataDataPath) ) {
-        Console.WriteLine("エラー：決済データディレクトリ " + ccDataDataPath + "が指定されているのに存在しなかった。");
+      if (System.IO.Path.GetFileName(ccDataPath).Length > 0 &&
+          !System.IO.Directory.Exists(ccDataPath) ) {
+        Console.WriteLine("エラー：決済データディレクトリ " + ccDataPath + "が指定されているのに存在しなかった。");
         return -1;
       }
       //決済ファイル優先モードが指定されているときは、 決済データディレクトリはブランクだめ
-      if ( _ccPrimary && System.IO.Path.GetFileName(ccDataDataPath).Length == 0) {
+      if ( _ccPrimary && System.IO.Path.GetFileName(ccDataPath).Length == 0) {
         Console.WriteLine("エラー：決済ファイル優先モードy" + 
                           "オプションが指定されているのに、" +
                           "決済データディレクトリがu2オプションで指定されていない。");
@@ -876,7 +876,7 @@ namespace HcArc
 
       // 保険者ごとのフォルダへ健診データの移動処理準備
 
-      if (System.IO.Path.GetFileName(ccDataDataPath).Length == 0) {
+      if (System.IO.Path.GetFileName(ccDataPath).Length == 0) {
         // 決済データフォルダがブランクのときは、決済フォルダ作成しない
         isCc = false;
       } else {
@@ -890,12 +890,12 @@ namespace HcArc
 
 
         // 保険者データのフォルダの一覧
-        string[] hFolders = Directory.GetFiles(subWorkPath + "\\DATA", "h*.xml");
-        foreach (string h  in hFolders) {
+        string[] hFiles = Directory.GetFiles(subWorkPath + "\\DATA", "h*.xml");
+        foreach (string h  in hFiles) {
           // 保険者データフォルダに入ってなければ、すこれに入れる。
           hcNo = GetHokenNo(h);
           if (!System.IO.File.Exists(subWorkPath + "\\" + hcNo + "\\DATA\\" + System.IO.Path.GetFileName(h))) {
-            if ((ret = InsFolderMng(hcDataPath,ccDataDataPath, subWorkPath, hcNo)) 
+            if ((ret = InsFolderMng(hcDataPath,ccDataPath, subWorkPath, hcNo)) 
                   < 0) {return -1;}
             retSum += ret;
           }
@@ -1001,7 +1001,7 @@ namespace HcArc
      * 健診機関番号.DATA
      * 健診機関番号.CLAIMS
      */
-    public int KcFolderMng(string hcDataPath, string ccDataDataPath, string hcNo) {
+    public int KcFolderMng(string hcDataPath, string ccDataPath, string hcNo) {
 
       // 健診データのディレクトリ存在確認
       if (!System.IO.Directory.Exists(hcDataPath)) {
@@ -1010,13 +1010,13 @@ namespace HcArc
       }
 
       // 決済データのディレクトリ存在確認
-      if (System.IO.Path.GetFileName(ccDataDataPath).Length > 0 &&
-          !System.IO.Directory.Exists(ccDataDataPath) ) {
-        Console.WriteLine("エラー：決済データディレクトリ " + ccDataDataPath + "が指定されているのに存在しなかった。");
+      if (System.IO.Path.GetFileName(ccDataPath).Length > 0 &&
+          !System.IO.Directory.Exists(ccDataPath) ) {
+        Console.WriteLine("エラー：決済データディレクトリ " + ccDataPath + "が指定されているのに存在しなかった。");
         return -1;
       }
       //決済ファイル優先モードが指定されているときは、 決済データディレクトリはブランクだめ
-      if ( _ccPrimary && System.IO.Path.GetFileName(ccDataDataPath).Length == 0) {
+      if ( _ccPrimary && System.IO.Path.GetFileName(ccDataPath).Length == 0) {
         Console.WriteLine("エラー：決済ファイル優先モードyオプションが指定されているのに、決済データディレクトリがu2オプションで指定されていない。");
         return -1;
       }
@@ -1053,7 +1053,7 @@ namespace HcArc
             // (-y で決済ファイルのない健診ファイルが削除されていても、同じ健診機関を二度コピーしない)
             hcNo = System.IO.Path.GetFileName(pathname).Substring(1, 10 );
             if (!System.IO.Directory.Exists(_workingFolder + "\\" + hcNo + "\\DATA")) {
-              if ((ret = KcFolderMng(hcDataPath,ccDataDataPath, hcNo)) 
+              if ((ret = KcFolderMng(hcDataPath,ccDataPath, hcNo)) 
                     < 0) {return -1;}
               retSum += ret;
             }
@@ -1078,12 +1078,12 @@ namespace HcArc
           // 決済ファイルが存在するときだけ
           string fileName = _workingFolder + "\\" + hcNo + "\\DATA\\" + System.IO.Path.GetFileName(pathname);
           System.IO.File.Copy(pathname, fileName);
-          if (System.IO.Path.GetFileName(ccDataDataPath).Length > 0) {
+          if (System.IO.Path.GetFileName(ccDataPath).Length > 0) {
             // 決済データフォルダが指定されているとき
             MakeFolder(_workingFolder + "\\" + hcNo + "\\CLAIMS");
 
             // CLAIMSフォルダ以下のc*.xmlの移動またはコピー
-            string cFile = ccDataDataPath + "\\c" + System.IO.Path.GetFileName(pathname).Substring(1);
+            string cFile = ccDataPath + "\\c" + System.IO.Path.GetFileName(pathname).Substring(1);
             if (System.IO.File.Exists(cFile)) {
               if (moveFlag) {
                 System.IO.File.Move(cFile, _workingFolder + "\\" + hcNo + "\\CLAIMS\\" + System.IO.Path.GetFileName(cFile));
@@ -1117,12 +1117,12 @@ namespace HcArc
           // 決済ファイルが存在するときだけ
           string fileName = _workingFolder + "\\" + defFolder + "\\DATA\\" + System.IO.Path.GetFileName(pathname);
           System.IO.File.Copy(pathname, fileName);
-          if (System.IO.Path.GetFileName(ccDataDataPath).Length > 0) {
+          if (System.IO.Path.GetFileName(ccDataPath).Length > 0) {
             // 決済データフォルダが指定されているとき
             MakeFolder(_workingFolder + "\\" + defFolder + "\\CLAIMS");
 
             // CLAIMSフォルダ以下のc*.xmlの移動またはコピー
-            string cFile = ccDataDataPath + "\\c" + System.IO.Path.GetFileName(pathname).Substring(1);
+            string cFile = ccDataPath + "\\c" + System.IO.Path.GetFileName(pathname).Substring(1);
             if (System.IO.File.Exists(cFile)) {
               if (moveFlag) {
                 System.IO.File.Move(cFile, _workingFolder + "\\" + defFolder + "\\CLAIMS\\" + System.IO.Path.GetFileName(cFile));
